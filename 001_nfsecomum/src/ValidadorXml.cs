@@ -22,8 +22,9 @@ namespace nfsecomum
 			erros = "";
 
 			validatingReader = new XmlValidatingReader( xml.OuterXml, XmlNodeType.Document, null );
-			// With no resolver, external references in the document are never fetched.
-			validatingReader.XmlResolver = null;
+			// A resolver that fetches nothing: external references in the document are never
+			// fetched. A null resolver would also make Mono's validator skip the schema below.
+			validatingReader.XmlResolver = new ResolvedorSemAcesso();
 			schemaCollection = new XmlSchemaCollection();
 			schemaCollection.Add( xsdNamespace, xsdFilename );
 			
@@ -37,6 +38,14 @@ namespace nfsecomum
 			
 			if( !valido )
 				throw new Exception( "Erro na validacao do XML\r\n" + erros );
+		}
+
+		class ResolvedorSemAcesso : XmlUrlResolver
+		{
+			public override object GetEntity( Uri absoluteUri, string role, Type ofObjectToReturn )
+			{
+				throw new XmlException( "Referencia externa nao permitida: " + absoluteUri );
+			}
 		}
 
 		private static void ValidationEventHandler( object sender, ValidationEventArgs args )

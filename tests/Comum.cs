@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Xml;
 using Xunit;
 
 // The code under test changes the process's working folder and shares one static log.
@@ -15,6 +16,33 @@ namespace nfse.Tests
         public static string Pasta
         {
             get { return AppDomain.CurrentDomain.BaseDirectory; }
+        }
+
+        static prefeitura.Servidor prefeitura;
+
+        /// <summary>
+        /// IntegradorNFSe as the host creates it, with the city stand-in started once for the run
+        /// on the port of the sample configuration.
+        /// </summary>
+        public static nfsews.IntegradorNFSe Servico()
+        {
+            if (prefeitura == null)
+                prefeitura = new prefeitura.Servidor(8095);
+            return new nfsews.IntegradorNFSe();
+        }
+
+        public static XmlDocument Xml(string xml)
+        {
+            XmlDocument doc = new XmlDocument();
+            doc.LoadXml(xml);
+            return doc;
+        }
+
+        /// <summary>The text of the first element of that name, or null.</summary>
+        public static string Texto(string xml, string nome)
+        {
+            XmlNodeList lista = Xml(xml).GetElementsByTagName(nome, "*");
+            return lista.Count == 0 ? null : lista[0].InnerText;
         }
 
         public static string Exemplo(string nome)

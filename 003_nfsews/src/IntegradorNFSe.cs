@@ -57,10 +57,10 @@ namespace nfsews
             string resp = "Metodo nao implementado";
             lock (objLock)
             {
-                // CodeBase is a file URI, not a plain path. Wrapping the directory in Uri and
-                // reading LocalPath turns it back into a filesystem path that SetCurrentDirectory
-                // accepts.
-                string path = new Uri(Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase)).LocalPath;
+                // CodeBase is a file URI, not a plain path. Reading the Uri's LocalPath turns it
+                // into a filesystem path before its directory is taken, so SetCurrentDirectory
+                // accepts it on any platform.
+                string path = Path.GetDirectoryName(new Uri(Assembly.GetExecutingAssembly().GetName().CodeBase).LocalPath);
                 string cnpjEmpresa = "";
 
                 // The directory must be set before Log.Open and the Impl call, so that relative
@@ -126,7 +126,7 @@ namespace nfsews
             string resp = "Metodo nao implementado";
             lock (objLock)
             {
-                string path = new Uri(Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase)).LocalPath;
+                string path = Path.GetDirectoryName(new Uri(Assembly.GetExecutingAssembly().GetName().CodeBase).LocalPath);
                 string cnpjEmpresa = "";
 
                 System.IO.Directory.SetCurrentDirectory(path);
@@ -174,7 +174,7 @@ namespace nfsews
             string resp = "Metodo nao implementado";
             lock (objLock)
             {
-                string path = new Uri(Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase)).LocalPath;
+                string path = Path.GetDirectoryName(new Uri(Assembly.GetExecutingAssembly().GetName().CodeBase).LocalPath);
                 string cnpjEmpresa = "";
 
                 System.IO.Directory.SetCurrentDirectory(path);
@@ -223,7 +223,7 @@ namespace nfsews
             string resp = "Metodo nao implementado";
             lock (objLock)
             {
-                string path = new Uri(Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase)).LocalPath;
+                string path = Path.GetDirectoryName(new Uri(Assembly.GetExecutingAssembly().GetName().CodeBase).LocalPath);
                 string cnpjEmpresa = "";
 
                 System.IO.Directory.SetCurrentDirectory(path);
@@ -270,7 +270,7 @@ namespace nfsews
             string resp = "Metodo nao implementado";
             lock (objLock)
             {
-                string path = new Uri(Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase)).LocalPath;
+                string path = Path.GetDirectoryName(new Uri(Assembly.GetExecutingAssembly().GetName().CodeBase).LocalPath);
                 string cnpjEmpresa = "";
 
                 System.IO.Directory.SetCurrentDirectory(path);
@@ -317,7 +317,7 @@ namespace nfsews
             string resp = "Metodo nao implementado";
             lock (objLock)
             {
-                string path = new Uri(Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase)).LocalPath;
+                string path = Path.GetDirectoryName(new Uri(Assembly.GetExecutingAssembly().GetName().CodeBase).LocalPath);
                 string cnpjEmpresa = "";
 
                 System.IO.Directory.SetCurrentDirectory(path);
@@ -367,7 +367,7 @@ namespace nfsews
             string resp = "Metodo nao implementado";
             lock (objLock)
             {
-                string path = new Uri(Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase)).LocalPath;
+                string path = Path.GetDirectoryName(new Uri(Assembly.GetExecutingAssembly().GetName().CodeBase).LocalPath);
                 string cnpjEmpresa = "";
 
                 System.IO.Directory.SetCurrentDirectory(path);
@@ -415,7 +415,7 @@ namespace nfsews
             string resp = "Metodo nao implementado";
             lock (objLock)
             {
-                string path = new Uri(Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase)).LocalPath;
+                string path = Path.GetDirectoryName(new Uri(Assembly.GetExecutingAssembly().GetName().CodeBase).LocalPath);
                 string cnpjEmpresa = "";
 
                 System.IO.Directory.SetCurrentDirectory(path);

@@ -25,6 +25,7 @@ namespace nfsews
             doc.LoadXml(nfse);
 
             Parametros param = new Parametros();
+            param.carrega(cnpj, null);
             string arquivoModelo = param.plugin + "_" + cnpj + "_nfse.rtf";
             if (arquivoModelo.IndexOfAny(Path.GetInvalidFileNameChars()) >= 0 ||
                 !arquivoModelo.Equals(Path.GetFileName(arquivoModelo)))

@@ -79,6 +79,9 @@ namespace nfse.Tests
                 Assert.Equal("#rps" + (i + 1), assinaturas[i]["SignedInfo"]["Reference"].GetAttribute("URI"));
                 Assert.True(Confere((XmlElement)assinaturas[i]));
             }
+
+            doc = Comum.Xml(Lote.Replace(" Id=\"rps2\"", ""));
+            Assert.ThrowsAny<Exception>(() => AssinadorXml.AssinaXML(Certificado(), "InfDeclaracaoPrestacaoServico", "Id", null, ref doc));
         }
     }
 

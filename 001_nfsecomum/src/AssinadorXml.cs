@@ -163,6 +163,7 @@ namespace nfsecomum
                 }
                 catch (System.Exception)
                 {
+                    throw;
                 }
             }
         }

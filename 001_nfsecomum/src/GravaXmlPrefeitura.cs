@@ -79,9 +79,11 @@ namespace nfsecomum
             sArqXmlNfse = sDirBase + @"\" + psCnpj + "_" + psNumeroNota + ".xml";
             try
             {
-                arqXml = new StreamWriter(sArqXmlNfse);
-                arqXml.Write(psXml);
-                arqXml.Close();
+                using (arqXml = new StreamWriter(sArqXmlNfse))
+                {
+                    arqXml.Write(psXml);
+                    arqXml.Close();
+                }
             }
             catch (Exception ex)
             {

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Text.RegularExpressions;
 using configurador;
 using Xunit;
 
@@ -18,8 +19,22 @@ namespace nfse.Tests
             Assert.Contains("RPS 1        serie A      \\b0  - emissao 14/12/2026   \\par", rtf);
             Assert.Contains("Tomador: Maria da Silva       12345678909     \\par", rtf);
             Assert.Contains("Vendedor: Joao          Pedido: PED-1      \\par", rtf);
-            Assert.Contains("{S01          Analise         60.00      \\par}{S02          Programacao     40.00      \\par}", rtf);
+            Assert.Contains("{S01          Analise         60.00      \\par}\r\n{S02          Programacao     40.00      \\par}", rtf);
             Assert.DoesNotContain("<", rtf);
+        }
+
+        [Fact]
+        public void ImprimeRpsSemTomadorNemComplementoRpsEComEComercial()
+        {
+            string envio = Regex.Replace(Comum.Exemplo("enviar_lote.xml"),
+                "<Tomador>.*?</Tomador>|<ComplementoRps>.*?</ComplementoRps>", "", RegexOptions.Singleline);
+            string rtf = Comum.Texto(servico.BeltaroImprimeRps(envio), "RTF");
+            Assert.Contains("{Tomador:  \\par}", rtf);
+            Assert.Contains("{Vendedor:  Pedido: \\par}", rtf);
+
+            envio = Comum.Exemplo("enviar_lote.xml").Replace("Maria da Silva", "Silva &amp; Filhos");
+            rtf = Comum.Texto(servico.BeltaroImprimeRps(envio), "RTF");
+            Assert.Contains("Tomador: Silva & Filhos", rtf);
         }
 
         [Fact]

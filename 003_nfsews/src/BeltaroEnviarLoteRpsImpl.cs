@@ -21,6 +21,7 @@ namespace nfsews
             string retorno = "Plugin nao encontrado";
 
             XmlDocument arquivoEnvio = new XmlDocument();
+            arquivoEnvio.XmlResolver = null;
             arquivoEnvio.LoadXml(envio);
 
             Log.WriteLine("Validando o XML...");
@@ -151,7 +152,8 @@ namespace nfsews
                     {
                         for (int i = 0; i < linxenvio.ComplementoLote.Complemento.Length; i++)
                         {
-                            if (linxenvio.ComplementoLote.Complemento[i].Nome.ToLower() == "datalake" &&
+                            if (linxenvio.ComplementoLote.Complemento[i].Nome != null &&
+                                linxenvio.ComplementoLote.Complemento[i].Nome.ToLower() == "datalake" &&
                                 linxenvio.ComplementoLote.Complemento[i].Valor.ToLower() == "true")
                             {
                                 IncluiDataLake = true;

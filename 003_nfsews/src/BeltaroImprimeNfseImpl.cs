@@ -37,6 +37,7 @@ namespace nfsews
 
             string doc_link = "";
 
+            using (extrato)
             while ((linha = extrato.ReadLine()) != null)
             {
                 Log.WriteLine("Linha:" + linha);
@@ -145,12 +146,12 @@ namespace nfsews
                     maior = linha.IndexOf("<");
                 }
 
-                doc_link += linha;
+                doc_link += linha + "\r\n";
             }
 
             extrato.Close();
 
-            return "<ImprimeNfseResposta><RTF>" + doc_link.Replace("<", "&lt;").Replace(">", "&gt;") + "</RTF></ImprimeNfseResposta>";
+            return "<ImprimeNfseResposta><RTF>" + doc_link.Replace("&", "&amp;").Replace("<", "&lt;").Replace(">", "&gt;") + "</RTF></ImprimeNfseResposta>";
         }
     }
 }

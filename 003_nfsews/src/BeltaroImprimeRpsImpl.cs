@@ -21,6 +21,7 @@ namespace nfsews
             string retorno = "";
 
             XmlDocument arquivoEnvio = new XmlDocument();
+            arquivoEnvio.XmlResolver = null;
             arquivoEnvio.LoadXml(envio);
 
             Log.WriteLine("Validando o XML...");
@@ -47,6 +48,7 @@ namespace nfsews
             X509Certificate2 certificado = AssinadorXml.CarregaCertificado(cpfcnpj, param.senha, param.serial);
 
             arquivoEnvio = new XmlDocument();
+            arquivoEnvio.XmlResolver = null;
             arquivoEnvio.LoadXml(envio);
 
             StreamReader extrato = new StreamReader(param.plugin + "_" + cpfcnpj + "_rps.rtf");
@@ -58,6 +60,7 @@ namespace nfsews
 
             ArrayList preenchidos = new ArrayList();
 
+            using (extrato)
             while ((linha = extrato.ReadLine()) != null)
             {
                 while (true)
@@ -84,7 +87,7 @@ namespace nfsews
                     if (tag.EndsWith("Tomador"))
                     {
                         recebe = arquivoEnvio.GetElementsByTagName("Tomador", "*");
-                        if(recebe == null)
+                        if(recebe.Count == 0)
                         {
                             linha = linha.Replace("<" + tag_original + ">", "");
                             continue;
@@ -98,7 +101,7 @@ namespace nfsews
                     if (tag.EndsWith("Rps") && !tag.EndsWith("QuantidadeRps"))
                     {
                         recebe = arquivoEnvio.GetElementsByTagName("ComplementoRps", "*");
-                        if (recebe == null)
+                        if (recebe.Count == 0)
                         {
                             linha = linha.Replace("<" + tag_original + ">", "");
                             continue;
@@ -182,13 +185,13 @@ namespace nfsews
                     Log.WriteLine("REPLACE [" + tag_original + "] [" + texto + "] [" + linha + "]");
                 }
 
-                retorno += linha;
+                retorno += linha + "\r\n";
             }
 
             extrato.Close();
 
 
-            return "<ImprimeRpsResposta><RTF>" + retorno.Replace("<", "&lt;").Replace(">", "&gt;") + "</RTF></ImprimeRpsResposta>";
+            return "<ImprimeRpsResposta><RTF>" + retorno.Replace("&", "&amp;").Replace("<", "&lt;").Replace(">", "&gt;") + "</RTF></ImprimeRpsResposta>";
         }
     }
 }

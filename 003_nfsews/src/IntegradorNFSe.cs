@@ -74,6 +74,7 @@ namespace nfsews
                 try
                 {
                     XmlDocument doc = new XmlDocument();
+                    doc.XmlResolver = null;
                     doc.LoadXml(envio);
                     // Elements are matched by qualified name in any position in the document, and
                     // the first match wins. An element written with a prefix, such as "x:Cnpj",
@@ -133,6 +134,7 @@ namespace nfsews
                 try
                 {
                     XmlDocument doc = new XmlDocument();
+                    doc.XmlResolver = null;
                     doc.LoadXml(envio);
                     XmlNodeList lista = doc.GetElementsByTagName("Cnpj");
                     cnpjEmpresa = lista[0].InnerText;
@@ -181,6 +183,7 @@ namespace nfsews
                 try
                 {
                     XmlDocument doc = new XmlDocument();
+                    doc.XmlResolver = null;
                     doc.LoadXml(envio);
                     XmlNodeList lista = doc.GetElementsByTagName("Cnpj");
                     cnpjEmpresa = lista[0].InnerText;
@@ -230,6 +233,7 @@ namespace nfsews
                 try
                 {
                     XmlDocument doc = new XmlDocument();
+                    doc.XmlResolver = null;
                     doc.LoadXml(envio);
                     XmlNodeList lista = doc.GetElementsByTagName("Cnpj");
                     cnpjEmpresa = lista[0].InnerText;
@@ -277,6 +281,7 @@ namespace nfsews
                 try
                 {
                     XmlDocument doc = new XmlDocument();
+                    doc.XmlResolver = null;
                     doc.LoadXml(envio);
                     XmlNodeList lista = doc.GetElementsByTagName("Cnpj");
                     cnpjEmpresa = lista[0].InnerText;
@@ -324,6 +329,7 @@ namespace nfsews
                 try
                 {
                     XmlDocument doc = new XmlDocument();
+                    doc.XmlResolver = null;
                     doc.LoadXml(envio);
                     XmlNodeList lista = doc.GetElementsByTagName("Cnpj");
                     cnpjEmpresa = lista[0].InnerText;
@@ -374,6 +380,7 @@ namespace nfsews
                 try
                 {
                     XmlDocument doc = new XmlDocument();
+                    doc.XmlResolver = null;
                     doc.LoadXml(envio);
                     XmlNodeList lista = doc.GetElementsByTagName("Cnpj");
                     cnpjEmpresa = lista[0].InnerText;
@@ -422,6 +429,7 @@ namespace nfsews
                 try
                 {
                     XmlDocument doc = new XmlDocument();
+                    doc.XmlResolver = null;
                     doc.LoadXml(envio);
                     XmlNodeList lista = doc.GetElementsByTagName("Cnpj");
                     cnpjEmpresa = lista[0].InnerText;

@@ -16,8 +16,8 @@ done
 
 dotnet build nfse.sln -v q -nologo
 mkdir -p "$APP/bin" "$APP/nginx"
-cp 003_nfsews/IntegradorNFSe.asmx 003_nfsews/Web.config "$APP/"
-cp 003_nfsews/bin/Debug/net48/* stubs/plugin_simulador/bin/Debug/net48/plugin_simulador.dll \
+cp nfsews/IntegradorNFSe.asmx nfsews/Web.config "$APP/"
+cp nfsews/bin/Debug/net48/* stubs/plugin_simulador/bin/Debug/net48/plugin_simulador.dll \
     stubs/datalake_json/bin/Debug/net48/datalake_json.dll "$APP/bin/"
 
 nohup mono stubs/prefeitura/bin/Debug/net48/prefeitura.exe 8095 > "$APP/prefeitura.log" 2>&1 &

@@ -51,16 +51,16 @@ namespace nfsews
                         Log.WriteLine("Ambiente Configuracao:" + ambiente);
 
                         child = child.NextSibling;
-                        string url_HOMOLOG = child.InnerText;
-                        child = child.NextSibling;
                         string url_PROD = child.InnerText;
+                        child = child.NextSibling;
+                        string url_HOMOLOG = child.InnerText;
                         if (AmbienteExecucao != null) ambiente = AmbienteExecucao;
 
                         Log.WriteLine("Ambiente Final:" + ambiente);
                         if (ambiente.Trim().Equals("h"))
-                            this.url = url_PROD;
-                        else
                             this.url = url_HOMOLOG;
+                        else
+                            this.url = url_PROD;
 
                         Log.WriteLine("url Final:" + this.url);
                     }
@@ -107,9 +107,8 @@ namespace nfsews
 
                     if (this.criptografia)
                     {
-                        Criptografia Decrypt = new Criptografia();
-                        string senha1 = Decrypt.Decrypt(this.senha);
-                        this.senha = senha1;
+                        Criptografia oCriptografia = new Criptografia();
+                        this.senha = oCriptografia.Decrypt(this.senha);
                     }
 
                     break;

@@ -33,12 +33,12 @@ namespace nfsews
             stream.Write(byteArray, 0, byteArray.Length);
             stream.Seek(0, SeekOrigin.Begin);
             XmlSerializer mySerializer = new XmlSerializer(typeof(BeltaroEnviarLoteRpsEnvio));
-            BeltaroEnviarLoteRpsEnvio linxenvio = (BeltaroEnviarLoteRpsEnvio)mySerializer.Deserialize(stream);
+            BeltaroEnviarLoteRpsEnvio beltaroEnvio = (BeltaroEnviarLoteRpsEnvio)mySerializer.Deserialize(stream);
 
             Log.WriteLine("Carregando parametros integrador_nfse.xml...");
-            string cpfcnpj = linxenvio.EnviarLoteRpsEnvio.LoteRps.CpfCnpj.Item;
+            string cpfcnpj = beltaroEnvio.EnviarLoteRpsEnvio.LoteRps.CpfCnpj.Item;
             Parametros param = new Parametros();
-            linxenvio.Ambiente = param.carrega(cpfcnpj,linxenvio.Ambiente);
+            beltaroEnvio.Ambiente = param.carrega(cpfcnpj,beltaroEnvio.Ambiente);
 
             Log.WriteLine("Parametros carregados: ");
             Log.WriteLine("plugin: " + param.plugin);
@@ -54,33 +54,33 @@ namespace nfsews
 
             //incluindo a chave no XML
             int total = 0;
-            if(linxenvio.ComplementoLote.Complemento == null)
+            if(beltaroEnvio.ComplementoLote.Complemento == null)
             {
-                linxenvio.ComplementoLote.Complemento = new tcComplemento[total + 1];
+                beltaroEnvio.ComplementoLote.Complemento = new tcComplemento[total + 1];
             }
             else
             {
                 tcComplementoLote complemento = new tcComplementoLote();
-                complemento.Complemento = linxenvio.ComplementoLote.Complemento;
-                total = linxenvio.ComplementoLote.Complemento.Length;
-                linxenvio.ComplementoLote.Complemento = new tcComplemento[total + 1];
+                complemento.Complemento = beltaroEnvio.ComplementoLote.Complemento;
+                total = beltaroEnvio.ComplementoLote.Complemento.Length;
+                beltaroEnvio.ComplementoLote.Complemento = new tcComplemento[total + 1];
                 for (int i = 0; i < complemento.Complemento.Length; i++)
                 {
-                    linxenvio.ComplementoLote.Complemento[i] = new tcComplemento();
+                    beltaroEnvio.ComplementoLote.Complemento[i] = new tcComplemento();
 
                     //excluindo entradas duplicadas
                     if (complemento.Complemento[i].Nome == "ChaveConfigurador")
                     {
                         continue;
                     }
-                    linxenvio.ComplementoLote.Complemento[i].Nome = complemento.Complemento[i].Nome;
-                    linxenvio.ComplementoLote.Complemento[i].Valor = complemento.Complemento[i].Valor;
+                    beltaroEnvio.ComplementoLote.Complemento[i].Nome = complemento.Complemento[i].Nome;
+                    beltaroEnvio.ComplementoLote.Complemento[i].Valor = complemento.Complemento[i].Valor;
                 }
             }
 
-            linxenvio.ComplementoLote.Complemento[total] = new tcComplemento();
-            linxenvio.ComplementoLote.Complemento[total].Nome = "ChaveConfigurador";
-            linxenvio.ComplementoLote.Complemento[total].Valor = param.chave;
+            beltaroEnvio.ComplementoLote.Complemento[total] = new tcComplemento();
+            beltaroEnvio.ComplementoLote.Complemento[total].Nome = "ChaveConfigurador";
+            beltaroEnvio.ComplementoLote.Complemento[total].Valor = param.chave;
 
 
 
@@ -96,7 +96,7 @@ namespace nfsews
                 if (myType.FullName.Equals("plugins.plugin_" + param.plugin))
                 {
                     Object obj = myDLL.CreateInstance(myType.FullName);
-                    Object[] args = new Object[4] { linxenvio, param.url, certificado, retorno };
+                    Object[] args = new Object[4] { beltaroEnvio, param.url, certificado, retorno };
 
                     Log.WriteLine("Invocando BeltaroEnviarLoteRps...");
 
@@ -148,13 +148,13 @@ namespace nfsews
 
                     //inclusão para envio das informações do XML para o BD DataLake.
                     bool IncluiDataLake = false;
-                    if (linxenvio.ComplementoLote.Complemento != null)
+                    if (beltaroEnvio.ComplementoLote.Complemento != null)
                     {
-                        for (int i = 0; i < linxenvio.ComplementoLote.Complemento.Length; i++)
+                        for (int i = 0; i < beltaroEnvio.ComplementoLote.Complemento.Length; i++)
                         {
-                            if (linxenvio.ComplementoLote.Complemento[i].Nome != null &&
-                                linxenvio.ComplementoLote.Complemento[i].Nome.ToLower() == "datalake" &&
-                                linxenvio.ComplementoLote.Complemento[i].Valor.ToLower() == "true")
+                            if (beltaroEnvio.ComplementoLote.Complemento[i].Nome != null &&
+                                beltaroEnvio.ComplementoLote.Complemento[i].Nome.ToLower() == "datalake" &&
+                                beltaroEnvio.ComplementoLote.Complemento[i].Valor.ToLower() == "true")
                             {
                                 IncluiDataLake = true;
                                 break;
@@ -165,7 +165,7 @@ namespace nfsews
                     if (IncluiDataLake)
                     {
                         Log.WriteLine("Executa datalake_json.MontaJsonProductsSoldItems - cnpj: " + cpfcnpj + ";   " + param.plugin  + ";   protocolo: " + Protocolo);
-                        Object[] argsDatalake = new Object[2] { linxenvio, Protocolo };
+                        Object[] argsDatalake = new Object[2] { beltaroEnvio, Protocolo };
                         EnvioDataLake.ExecutaDatalake_jsonDll("MontaJsonProductsSoldItems", argsDatalake);
                     }
                 }

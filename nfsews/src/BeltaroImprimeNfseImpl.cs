@@ -35,20 +35,20 @@ namespace nfsews
             StreamReader extrato = new StreamReader(arquivoModelo);
             string linha;
 
-            string doc_link = "";
+            string retorno = "";
 
             using (extrato)
             while ((linha = extrato.ReadLine()) != null)
             {
                 Log.WriteLine("Linha:" + linha);
 
-                int maior = linha.IndexOf("<");
-                while (maior >= 0)
+                int inicioTag = linha.IndexOf("<");
+                while (inicioTag >= 0)
                 {
 
                     fim = linha.IndexOf(">");
 
-                    string tag = linha.Substring(maior + 1, fim - maior - 1);
+                    string tag = linha.Substring(inicioTag + 1, fim - inicioTag - 1);
 
                     string tag_original = tag;
                     XmlNodeList recebe = null;
@@ -143,15 +143,15 @@ namespace nfsews
                     linha = linha.Replace("<" + tag_original + ">", texto);
 
                     Log.WriteLine("REPLACE [" + tag_original + "] [" + texto + "] [" + linha + "]");
-                    maior = linha.IndexOf("<");
+                    inicioTag = linha.IndexOf("<");
                 }
 
-                doc_link += linha + "\r\n";
+                retorno += linha + "\r\n";
             }
 
             extrato.Close();
 
-            return "<ImprimeNfseResposta><RTF>" + doc_link.Replace("&", "&amp;").Replace("<", "&lt;").Replace(">", "&gt;") + "</RTF></ImprimeNfseResposta>";
+            return "<ImprimeNfseResposta><RTF>" + retorno.Replace("&", "&amp;").Replace("<", "&lt;").Replace(">", "&gt;") + "</RTF></ImprimeNfseResposta>";
         }
     }
 }

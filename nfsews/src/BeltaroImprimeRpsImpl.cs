@@ -33,12 +33,12 @@ namespace nfsews
             stream.Write(byteArray, 0, byteArray.Length);
             stream.Seek(0, SeekOrigin.Begin);
             XmlSerializer mySerializer = new XmlSerializer(typeof(BeltaroEnviarLoteRpsEnvio));
-            BeltaroEnviarLoteRpsEnvio linxenvio = (BeltaroEnviarLoteRpsEnvio)mySerializer.Deserialize(stream);
+            BeltaroEnviarLoteRpsEnvio beltaroEnvio = (BeltaroEnviarLoteRpsEnvio)mySerializer.Deserialize(stream);
 
             Log.WriteLine("Carregando parametros integrador_nfse.xml...");
-            string cpfcnpj = linxenvio.EnviarLoteRpsEnvio.LoteRps.CpfCnpj.Item;
+            string cpfcnpj = beltaroEnvio.EnviarLoteRpsEnvio.LoteRps.CpfCnpj.Item;
             Parametros param = new Parametros();
-            param.carrega(cpfcnpj,linxenvio.Ambiente);
+            param.carrega(cpfcnpj,beltaroEnvio.Ambiente);
 
             Log.WriteLine("Parametros carregados:");
             Log.WriteLine("plugin: " + param.plugin);
@@ -67,13 +67,13 @@ namespace nfsews
                 {
                     Log.WriteLine("Linha: " + linha);
 
-                    int maior = linha.IndexOf("<");
-                    if (maior < 0)
+                    int inicioTag = linha.IndexOf("<");
+                    if (inicioTag < 0)
                         break;
 
                     int fim = linha.IndexOf(">");
 
-                    string tag = linha.Substring(maior + 1, fim - maior - 1);
+                    string tag = linha.Substring(inicioTag + 1, fim - inicioTag - 1);
 
                     string tag_original = tag;
                     numera = false;

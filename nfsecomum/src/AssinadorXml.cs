@@ -123,7 +123,7 @@ namespace nfsecomum
                 {
                     Assinatura = new SignedXmlWithId((XmlElement)lobjListaNode[i]);
 
-                    Assinatura.SigningKey = certificado.PrivateKey; ;
+                    Assinatura.SigningKey = certificado.PrivateKey;
 
                     XmlNodeList list = doc.GetElementsByTagName(tagAssinar);
                     if (list != null && list.Count > 0)

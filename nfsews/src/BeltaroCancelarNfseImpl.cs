@@ -67,7 +67,6 @@ namespace nfsews
 			string nomePluginDll = ".\\plugin_" + pm.plugin + ".dll";
 			Assembly assembly = Assembly.LoadFrom(nomePluginDll);
 			Log.WriteLine("Procurando plugin " + nomePluginDll + "...");
-			assembly = Assembly.LoadFrom(nomePluginDll);
 			
 			foreach (Type type in assembly.GetTypes())
 			{

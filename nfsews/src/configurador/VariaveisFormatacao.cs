@@ -42,12 +42,8 @@ namespace configurador
 		/// </summary>
 		void ListaFilhos ( XmlNode pai )
 		{
-			string nome = pai.LocalName ;
-
 			foreach ( XmlNode filho in pai.ChildNodes )
 			{
-				string tag = filho.LocalName;
-
 				if ( filho.HasChildNodes )
 					ListaFilhos ( filho ) ;
 				else
@@ -99,8 +95,6 @@ namespace configurador
 		/// </summary>
 		public static string SetaValor ( string nome, string texto, string tag )
 		{
-			string retorno ;
-
 			if ( texto == null )
 				return "" ;
 
@@ -108,14 +102,12 @@ namespace configurador
 			{
 				if ( texto.Trim().Length == 19 && texto.Substring(4,1).Equals("-")  )
 				{
-					retorno = texto.Substring(8,2) + "/"+texto.Substring(5,2)+"/"+texto.Substring(0,4) + " "+texto.Substring(11,8);
-					texto = retorno ;
+					texto = texto.Substring(8,2) + "/"+texto.Substring(5,2)+"/"+texto.Substring(0,4) + " "+texto.Substring(11,8);
 				}
 
 				if ( texto.Trim().Length == 10 && texto.Substring(4,1).Equals("-")  )
 				{
-					retorno = texto.Substring(8,2) + "/"+texto.Substring(5,2)+"/"+texto.Substring(0,4);
-					texto = retorno ;
+					texto = texto.Substring(8,2) + "/"+texto.Substring(5,2)+"/"+texto.Substring(0,4);
 				}
 			}
 

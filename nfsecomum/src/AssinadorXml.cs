@@ -219,7 +219,6 @@ namespace nfsecomum
                 XmlNodeList list = doc.GetElementsByTagName(tagAssinar);
                 if (list != null && list.Count > 0)
                 {
-                    Assinatura.ElementoId = (XmlElement)list[0];
                     Assinatura.ElementoId = (XmlElement)lobjLista[indiceReferencia];
 
                 }
@@ -322,7 +321,6 @@ namespace nfsecomum
                 XmlNodeList list = doc.GetElementsByTagName(tagAssinar);
                 if (list != null && list.Count > 0)
                 {
-                    Assinatura.ElementoId = (XmlElement)list[0];
                     Assinatura.ElementoId = (XmlElement)lobjLista[indiceReferencia];
 
                 }
